@@ -1,0 +1,43 @@
+using NAudio.Wave;
+using NAudio.Wave.SampleProviders;
+using System;
+
+namespace DJDesk.AudioProvider
+{
+    /// <summary>
+    /// The one mix of every deck and effect sound, given to the output as 16-bit PCM, 44.1 kHz, stereo.
+    /// With nothing playing it gives silence, so the output goes on.
+    /// </summary>
+    public class DJMixingWaveProvider : IWaveProvider
+    {
+        private static readonly MixingSampleProvider mixer = new MixingSampleProvider(WaveFormat.CreateIeeeFloatWaveFormat(44100, 2)) { ReadFully = true };
+        private readonly IWaveProvider output = new SampleToWaveProvider16(mixer);
+
+        /// <summary>
+        /// Gets a copy of the bytes that each read gives the output, in InputWaveFormat.
+        /// </summary>
+        public event Action<byte[]> OnReadByte;
+
+        public WaveFormat InputWaveFormat => output.WaveFormat;
+
+        public WaveFormat WaveFormat => output.WaveFormat;
+
+        /// <summary>
+        /// Mixes a source in at the mix's rate and channels; one that ends, such as an effect sound, drops out.
+        /// </summary>
+        public void AddInputStream(ISampleProvider input)
+        {
+            input = input.WaveFormat.Channels == 1 ? new MonoToStereoSampleProvider(input) : input;
+            mixer.AddMixerInput(input.WaveFormat.SampleRate == 44100 ? input : new WdlResamplingSampleProvider(input, 44100));
+        }
+
+        public int Read(byte[] buffer, int offset, int count)
+        {
+            var read = output.Read(buffer, offset, count);
+            var bytes = new byte[read];
+            Buffer.BlockCopy(buffer, offset, bytes, 0, read);
+            OnReadByte?.Invoke(bytes);
+            return read;
+        }
+    }
+}

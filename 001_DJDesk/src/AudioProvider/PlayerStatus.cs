@@ -1,0 +1,9 @@
+namespace DJDesk.AudioProvider
+{
+    public enum PlayerStatus
+    {
+        Stop,
+        Playing,
+        Pause
+    }
+}

@@ -1,0 +1,32 @@
+using System;
+
+namespace DJDesk.Message
+{
+    // A deck and its Record disc speak through these, each for the deck of its channel.
+    public class SoundPlayer_LoadedFile
+    {
+        public int RecordChannelNo { get; set; }
+    }
+
+    public class SoundPlayer_Stop
+    {
+        public int RecordChannelNo { get; set; }
+    }
+
+    public class Record_Pause
+    {
+        public int RecordChannelNo { get; set; }
+    }
+
+    public class Record_Resume
+    {
+        public int RecordChannelNo { get; set; }
+    }
+
+    public class Record_SetCurrentTime
+    {
+        public int RecordChannelNo { get; set; }
+
+        public TimeSpan BeginTime { get; set; }
+    }
+}
