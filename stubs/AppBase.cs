@@ -1,5 +1,4 @@
-// Stand-in for Netpower.AppBase, which NuGet does not serve here: only AppManager.Current.DataManager.DataDir,
-// a DJDesk folder under the user's application data folder, made when it is missing.
+// Stand-in for Netpower.AppBase, which NuGet does not serve here: the DataDir that PreferencesUtils reads.
 using System;
 using System.IO;
 

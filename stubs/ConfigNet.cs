@@ -1,5 +1,5 @@
 // Stand-in for Config.Net, which NuGet does not serve here: the members PreferencesUtils calls.
-// Build returns a T whose properties are Key=Value lines of the INI file, read on each get, written on each set.
+// Build's T has its properties as Key=Value lines of the INI file, read on each get, written on each set.
 using System;
 using System.Globalization;
 using System.IO;

@@ -9,14 +9,15 @@ namespace NAudio.Lame
 {
     public class LameMP3FileWriter : IDisposable
     {
-        [DllImport("libmp3lame.so.0")] private static extern IntPtr lame_init();
-        [DllImport("libmp3lame.so.0")] private static extern int lame_set_in_samplerate(IntPtr lame, int rate);
-        [DllImport("libmp3lame.so.0")] private static extern int lame_set_num_channels(IntPtr lame, int channels);
-        [DllImport("libmp3lame.so.0")] private static extern int lame_set_brate(IntPtr lame, int kbps);
-        [DllImport("libmp3lame.so.0")] private static extern int lame_init_params(IntPtr lame);
-        [DllImport("libmp3lame.so.0")] private static extern int lame_encode_buffer_interleaved(IntPtr lame, short[] pcm, int frames, byte[] mp3, int size);
-        [DllImport("libmp3lame.so.0")] private static extern int lame_encode_flush(IntPtr lame, byte[] mp3, int size);
-        [DllImport("libmp3lame.so.0")] private static extern int lame_close(IntPtr lame);
+        private const string Lame = "libmp3lame.so.0";
+        [DllImport(Lame)] private static extern IntPtr lame_init();
+        [DllImport(Lame)] private static extern int lame_set_in_samplerate(IntPtr lame, int rate);
+        [DllImport(Lame)] private static extern int lame_set_num_channels(IntPtr lame, int channels);
+        [DllImport(Lame)] private static extern int lame_set_brate(IntPtr lame, int kbps);
+        [DllImport(Lame)] private static extern int lame_init_params(IntPtr lame);
+        [DllImport(Lame)] private static extern int lame_encode_buffer_interleaved(IntPtr lame, short[] pcm, int frames, byte[] mp3, int size);
+        [DllImport(Lame)] private static extern int lame_encode_flush(IntPtr lame, byte[] mp3, int size);
+        [DllImport(Lame)] private static extern int lame_close(IntPtr lame);
 
         private readonly Stream stream;
         private readonly int channels;
@@ -40,9 +41,7 @@ namespace NAudio.Lame
             stream.Write(mp3, 0, lame_encode_buffer_interleaved(lame, pcm, pcm.Length / channels, mp3, mp3.Length));
         }
 
-        /// <summary>
-        /// Writes the frames still held in the encoder.
-        /// </summary>
+        // Writes the frames still held in the encoder.
         public void Flush()
         {
             var mp3 = new byte[7200];

@@ -4,8 +4,6 @@ using System;
 using System.IO;
 using Xunit;
 
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 namespace DJDesk.Tests
 {
     public class PreferencesTests

@@ -14,9 +14,8 @@ namespace DJDesk.Tests
     {
         private static float Peak(MemoryStream wav)
         {
-            var samples = new WaveFileReader(new MemoryStream(wav.ToArray())).ToSampleProvider();
-            var buffer = new float[1 << 20];
-            return buffer.Take(samples.Read(buffer, 0, buffer.Length)).Max(Math.Abs);
+            var samples = new float[1 << 20];
+            return samples.Take(new WaveFileReader(new MemoryStream(wav.ToArray())).ToSampleProvider().Read(samples, 0, 1 << 20)).Max(Math.Abs);
         }
 
         [Fact]
@@ -35,11 +34,9 @@ namespace DJDesk.Tests
             SoundPlayer.RecordingTime -= seconds.Add;
             var recorded = new WaveFileReader(new MemoryStream(wav.ToArray()));
             Assert.Equal(new WaveFormat(44100, 16, 2), recorded.WaveFormat);
-            Assert.Equal(seconds.Last(), recorded.Length / 176400);
             Assert.Equal(new[] { 0, 1 }, seconds.Distinct());
+            Assert.Equal(seconds.Last(), recorded.Length / 176400);
             Assert.InRange(Peak(wav), 0.4f, 0.6f);
-
-            // The recording was emptied, so nothing is written.
             var empty = new MemoryStream();
             SoundPlayer.OutputRecordAsWav(empty);
             Assert.Equal(0, empty.Length);
@@ -51,7 +48,7 @@ namespace DJDesk.Tests
             SoundPlayer.OutputRecordAsMp3(mp3);
             player.Stop();
             var bytes = mp3.ToArray();
-            // MPEG-1 Layer III, 256 kbps, 44.1 kHz.
+            // MPEG-1 Layer III, 256 kbps, 44.1 kHz: 32000 bytes a second.
             Assert.Equal(new[] { 0xFF, 0xFB, 0xD0 }, new[] { bytes[0], bytes[1], bytes[2] & 0xFC });
             Assert.InRange(bytes.Length / 32000.0, watch.Elapsed.TotalSeconds - 0.4, watch.Elapsed.TotalSeconds + 0.4);
         }
@@ -72,7 +69,7 @@ namespace DJDesk.Tests
             SoundPlayer.OutputRecordAsWav(wav);
             player.Stop();
             File.Delete(effect);
-            // Volume 2 doubles the effect.
+            // At volume 2.
             Assert.InRange(Peak(wav), 0.5f, 0.7f);
         }
     }

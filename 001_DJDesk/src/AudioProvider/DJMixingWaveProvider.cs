@@ -13,18 +13,14 @@ namespace DJDesk.AudioProvider
         private static readonly MixingSampleProvider mixer = new MixingSampleProvider(WaveFormat.CreateIeeeFloatWaveFormat(44100, 2)) { ReadFully = true };
         private readonly IWaveProvider output = new SampleToWaveProvider16(mixer);
 
-        /// <summary>
-        /// Gets a copy of the bytes that each read gives the output, in InputWaveFormat.
-        /// </summary>
+        // A copy of the bytes that each read gives the output, in InputWaveFormat.
         public event Action<byte[]> OnReadByte;
 
         public WaveFormat InputWaveFormat => output.WaveFormat;
 
         public WaveFormat WaveFormat => output.WaveFormat;
 
-        /// <summary>
-        /// Mixes a source in at the mix's rate and channels; one that ends, such as an effect sound, drops out.
-        /// </summary>
+        // A source that ends, such as an effect sound, drops out.
         public void AddInputStream(ISampleProvider input)
         {
             input = input.WaveFormat.Channels == 1 ? new MonoToStereoSampleProvider(input) : input;

@@ -6,16 +6,13 @@ using System.Linq;
 
 namespace DJDesk.AudioProvider
 {
-    /// <summary>
-    /// One deck. It feeds the shared mix from its construction, silence unless playing.
-    /// </summary>
+    // One deck. It feeds the shared mix from its construction, silence unless playing.
     public class DJWaveProvider : ISampleProvider
     {
         protected static DJMixingWaveProvider MixingWaveProvider { get; } = new DJMixingWaveProvider();
 
         private readonly object locker = new object();
         private AudioFileReader reader;
-        private string soundTrackName;
         private Lazy<float[]> soundTrackData;
         private float[] source = new float[0];
         // The play position in frames of the track; while playing it runs on past the end.
@@ -40,7 +37,6 @@ namespace DJDesk.AudioProvider
             {
                 Close();
                 reader = track;
-                soundTrackName = Path.GetFileNameWithoutExtension(fileName);
                 soundTrackData = new Lazy<float[]>(() => ReadPeaks(fileName));
             }
         }
@@ -57,7 +53,6 @@ namespace DJDesk.AudioProvider
         {
             reader?.Dispose();
             reader = null;
-            soundTrackName = null;
             soundTrackData = null;
             bpm = 0;
             orginBPM = null;
@@ -86,9 +81,7 @@ namespace DJDesk.AudioProvider
             }
         }
 
-        /// <summary>
-        /// The first BPM of a track is its original; a later one plays it at bmp / orginBPM of its speed.
-        /// </summary>
+        // The first BPM of a track is its original; a later one plays it at bmp / orginBPM of its speed.
         public virtual void SetBMP(float bmp)
         {
             orginBPM = orginBPM ?? bmp;
@@ -103,11 +96,9 @@ namespace DJDesk.AudioProvider
 
         public TimeSpan GetSoundTrackDurition() => reader?.TotalTime ?? TimeSpan.Zero;
 
-        public string GetSoundTrackName() => soundTrackName;
+        public string GetSoundTrackName() => reader == null ? null : Path.GetFileNameWithoutExtension(reader.FileName);
 
-        /// <summary>
-        /// The waveform: the peak of each 1024 frames, read once for each track by a reader of its own.
-        /// </summary>
+        // The waveform: the peak of each 1024 frames, read once for each track by a reader of its own.
         public float[] GetSoundTrackData() => soundTrackData?.Value ?? new float[0];
 
         private static float[] ReadPeaks(string fileName)
@@ -125,9 +116,7 @@ namespace DJDesk.AudioProvider
             return peaks.ToArray();
         }
 
-        /// <summary>
-        /// The track at the mix's rate and at its tempo while playing, else silence.
-        /// </summary>
+        // The track at the mix's rate and at its tempo while playing, else silence.
         public int Read(float[] buffer, int offset, int count)
         {
             Array.Clear(buffer, offset, count);

@@ -2,7 +2,6 @@ using System;
 
 namespace DJDesk.Message
 {
-    // A deck and its Record disc speak through these, each for the deck of its channel.
     public class SoundPlayer_LoadedFile
     {
         public int RecordChannelNo { get; set; }
