@@ -21,6 +21,7 @@ namespace DJDesk.Tests
             player.Play();
             Thread.Sleep(500);
             player.Pause();
+            Thread.Sleep(100);
             var paused = player.CurrentTime;
             Assert.InRange(paused.TotalSeconds, 0.2, 1.5);
             Thread.Sleep(300);
