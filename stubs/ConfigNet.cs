@@ -1,6 +1,7 @@
 // Stand-in for Config.Net, which NuGet does not serve here: the members PreferencesUtils calls.
 // Build's T has its properties as Key=Value lines of the INI file, read on each get, written on each set.
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -34,7 +35,7 @@ namespace Config.Net
         {
             // get_Key or set_Key
             var key = targetMethod.Name.Substring(4) + "=";
-            var lines = File.Exists(IniFile) ? File.ReadAllLines(IniFile).ToList() : new System.Collections.Generic.List<string>();
+            var lines = File.Exists(IniFile) ? File.ReadAllLines(IniFile).ToList() : new List<string>();
             var index = lines.FindIndex(line => line.StartsWith(key));
             var type = targetMethod.ReturnType;
             if (args.Length == 0)
@@ -42,7 +43,7 @@ namespace Config.Net
                 return index >= 0 ? Convert.ChangeType(lines[index].Substring(key.Length), type, CultureInfo.InvariantCulture)
                     : type.IsValueType ? Activator.CreateInstance(type) : null;
             }
-            lines.Remove(index >= 0 ? lines[index] : null);
+            lines.RemoveAll(line => line.StartsWith(key));
             lines.Add(key + Convert.ToString(args[0], CultureInfo.InvariantCulture));
             File.WriteAllLines(IniFile, lines);
             return null;

@@ -10,8 +10,13 @@ namespace DJDesk.AudioProvider
     /// </summary>
     public class DJMixingWaveProvider : IWaveProvider
     {
-        private static readonly MixingSampleProvider mixer = new MixingSampleProvider(WaveFormat.CreateIeeeFloatWaveFormat(44100, 2)) { ReadFully = true };
-        private readonly IWaveProvider output = new SampleToWaveProvider16(mixer);
+        private readonly MixingSampleProvider mixer = new MixingSampleProvider(WaveFormat.CreateIeeeFloatWaveFormat(44100, 2)) { ReadFully = true };
+        private readonly IWaveProvider output;
+
+        public DJMixingWaveProvider()
+        {
+            output = new SampleToWaveProvider16(mixer);
+        }
 
         // A copy of the bytes that each read gives the output, in InputWaveFormat.
         public event Action<byte[]> OnReadByte;
