@@ -102,7 +102,7 @@ namespace DJDesk.Controls
                 Point mousePos = Mouse.GetPosition(this);
 
                 //计算中心点
-                Point center = new Point(ActualHeight / 2, ActualWidth / 2);
+                Point center = new Point(ActualWidth / 2, ActualHeight / 2);
 
                 //计算鼠标相对于中心的角度
 
