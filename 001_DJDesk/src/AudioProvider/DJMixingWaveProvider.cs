@@ -1,6 +1,7 @@
 using NAudio.Wave;
 using NAudio.Wave.SampleProviders;
 using System;
+using System.Linq;
 
 namespace DJDesk.AudioProvider
 {
@@ -18,7 +19,7 @@ namespace DJDesk.AudioProvider
             output = new SampleToWaveProvider16(mixer);
         }
 
-        // A copy of the bytes that each read gives the output, in InputWaveFormat.
+        // A copy of the bytes that each read gives the output, in InputWaveFormat, made only while subscribed.
         public event Action<byte[]> OnReadByte;
 
         public WaveFormat InputWaveFormat => output.WaveFormat;
@@ -35,9 +36,7 @@ namespace DJDesk.AudioProvider
         public int Read(byte[] buffer, int offset, int count)
         {
             var read = output.Read(buffer, offset, count);
-            var bytes = new byte[read];
-            Buffer.BlockCopy(buffer, offset, bytes, 0, read);
-            OnReadByte?.Invoke(bytes);
+            OnReadByte?.Invoke(new ArraySegment<byte>(buffer, offset, read).ToArray());
             return read;
         }
     }
