@@ -19,7 +19,7 @@ namespace DJDesk.AudioProvider
             output = new SampleToWaveProvider16(mixer);
         }
 
-        // A copy of the bytes that each read gives the output, in InputWaveFormat, made only while subscribed.
+        // A copy of each block the output reads, in InputWaveFormat, made only while subscribed.
         public event Action<byte[]> OnReadByte;
 
         public WaveFormat InputWaveFormat => output.WaveFormat;

@@ -4,7 +4,7 @@ using GalaSoft.MvvmLight.Messaging;
 
 namespace DJDesk.ViewModel
 {
-    // A deck of the window: its channel's player, which the Record disc of that channel drives.
+    // A deck of the window: its channel's player, driven by its channel's Record disc.
     public class DeckViewModel
     {
         public DeckViewModel(int channelNo)
