@@ -166,7 +166,7 @@ namespace DJDesk.AudioProvider
 
         public void CompressWaveFromData()
         {
-            var d = FloatDatas;
+            _ = FloatDatas;
         }
 
         private void positionTimer_Tick(object sender, EventArgs e)

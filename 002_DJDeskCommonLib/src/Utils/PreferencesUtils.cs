@@ -15,7 +15,7 @@ namespace DJDesk.CommonLib.Utils
         {
             // Values are read from and written to other.ini in the app's data folder.
             Preferences = new ConfigurationBuilder<IPreferences>()
-                .UseIniFile(_initFile)
+                .UseIniFile(_iniFile)
                 .Build();
         }
 
@@ -27,7 +27,7 @@ namespace DJDesk.CommonLib.Utils
         /// <summary>
         /// 获取文件
         /// </summary>
-        private static string _initFile =
+        private static string _iniFile =
               System.IO.Path.Combine(Netpower.AppBase.AppManager.Current.DataManager.DataDir, "other.ini");
 
     }
