@@ -19,7 +19,7 @@ namespace DJDesk.AudioProvider
         private double position;
         private float bpm;
         protected float? orginBPM;
-        protected Dictionary<int, TimeSpan> al = new Dictionary<int, TimeSpan>();
+        protected Dictionary<int, TimeSpan> cueStore = new Dictionary<int, TimeSpan>();
 
         public DJWaveProvider()
         {
@@ -56,7 +56,7 @@ namespace DJDesk.AudioProvider
             soundTrackData = null;
             bpm = 0;
             orginBPM = null;
-            al.Clear();
+            cueStore.Clear();
             Status = PlayerStatus.Stop;
             position = 0;
         }
@@ -90,7 +90,7 @@ namespace DJDesk.AudioProvider
 
         public float GetBPM() => bpm;
 
-        public virtual void SetCue(int cue) => al[cue] = GetCurrentPosition();
+        public virtual void SetCue(int cue) => cueStore[cue] = GetCurrentPosition();
 
         public TimeSpan GetCurrentPosition() => TimeSpan.FromSeconds(position / (reader?.WaveFormat.SampleRate ?? 1));
 

@@ -160,7 +160,7 @@ namespace DJDesk.AudioProvider
         /// Reports 0 when no original BPM is set.
         /// </summary>
         public float OrginBPM => orginBPM ?? 0;
-        public Dictionary<int, TimeSpan> CueStore => al;
+        public Dictionary<int, TimeSpan> CueStore => cueStore;
 
         public event Action<PlayerStatus> OnStatusChanged;
 
