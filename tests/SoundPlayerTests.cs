@@ -61,8 +61,8 @@ namespace DJDesk.Tests
             var file = Tone.Write(6, 22050, 1);
             var player = new SoundPlayer();
             player.LoadSoundTrack(file);
-            player.SetBMP(100);
-            player.SetBMP(200);
+            player.SetBPM(100);
+            player.SetBPM(200);
             Assert.Equal(100, player.OrginBPM);
             Assert.Equal(200, player.BPM);
 

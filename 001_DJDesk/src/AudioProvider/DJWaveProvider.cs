@@ -81,11 +81,11 @@ namespace DJDesk.AudioProvider
             }
         }
 
-        // The first BPM of a track is its original; a later one plays it at bmp / orginBPM of its speed.
-        public virtual void SetBMP(float bmp)
+        // The first BPM of a track is its original; a later one plays it at bpm / orginBPM of its speed.
+        public virtual void SetBPM(float bpm)
         {
-            orginBPM = orginBPM ?? bmp;
-            bpm = bmp;
+            orginBPM = orginBPM ?? bpm;
+            this.bpm = bpm;
         }
 
         public float GetBPM() => bpm;

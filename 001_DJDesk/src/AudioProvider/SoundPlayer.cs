@@ -197,9 +197,9 @@ namespace DJDesk.AudioProvider
 
 
         }
-        public override void SetBMP(float bmp)
+        public override void SetBPM(float bpm)
         {
-            base.SetBMP(bmp);
+            base.SetBPM(bpm);
             RaisePropertyChanged(nameof(BPM));
         }
 
