@@ -16,11 +16,11 @@ namespace DJDesk.AudioProvider
         #region 录音
         private static List<byte> _WaveInSamples;
         public static event Action<int> RecordingTime;
-        public static bool Recoding { get; set; }
+        public static bool Recording { get; set; }
 
         internal static void Record()
         {
-            Recoding = true;
+            Recording = true;
             MixingWaveProvider.OnReadByte += MixingWaveProvider_OnReadByte;
         }
 
@@ -41,7 +41,7 @@ namespace DJDesk.AudioProvider
         internal static void PauseRecord()
         {
             MixingWaveProvider.OnReadByte -= MixingWaveProvider_OnReadByte;
-            Recoding = false;
+            Recording = false;
         }
 
         internal static void OutputRecordAsWav(Stream stream)
