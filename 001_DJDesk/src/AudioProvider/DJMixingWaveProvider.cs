@@ -13,6 +13,7 @@ namespace DJDesk.AudioProvider
     {
         private readonly MixingSampleProvider mixer = new MixingSampleProvider(WaveFormat.CreateIeeeFloatWaveFormat(44100, 2)) { ReadFully = true };
         private readonly IWaveProvider output;
+        private Action<byte[]> onReadByte;
 
         public DJMixingWaveProvider()
         {
@@ -20,7 +21,12 @@ namespace DJDesk.AudioProvider
         }
 
         // A copy of each block the output reads, in InputWaveFormat, made only while subscribed.
-        public event Action<byte[]> OnReadByte;
+        // Unsubscribing waits for a running handler.
+        public event Action<byte[]> OnReadByte
+        {
+            add { lock (mixer) onReadByte += value; }
+            remove { lock (mixer) onReadByte -= value; }
+        }
 
         public WaveFormat InputWaveFormat => output.WaveFormat;
 
@@ -36,7 +42,10 @@ namespace DJDesk.AudioProvider
         public int Read(byte[] buffer, int offset, int count)
         {
             var read = output.Read(buffer, offset, count);
-            OnReadByte?.Invoke(new ArraySegment<byte>(buffer, offset, read).ToArray());
+            lock (mixer)
+            {
+                onReadByte?.Invoke(new ArraySegment<byte>(buffer, offset, read).ToArray());
+            }
             return read;
         }
     }
