@@ -58,7 +58,7 @@ namespace DJDesk.Tests
             player.LoadSoundTrack(file);
             player.SetBPM(100);
             player.SetBPM(200);
-            Assert.Equal(100, player.OrginBPM);
+            Assert.Equal(100, player.OriginBPM);
             Assert.Equal(200, player.BPM);
 
             var watch = Stopwatch.StartNew();

@@ -18,7 +18,7 @@ namespace DJDesk.AudioProvider
         // The play position in frames of the track; while playing it runs on past the end.
         private double position;
         private float bpm;
-        protected float? orginBPM;
+        protected float? originBPM;
         protected Dictionary<int, TimeSpan> cueStore = new Dictionary<int, TimeSpan>();
 
         public DJWaveProvider()
@@ -55,7 +55,7 @@ namespace DJDesk.AudioProvider
             reader = null;
             soundTrackData = null;
             bpm = 0;
-            orginBPM = null;
+            originBPM = null;
             cueStore.Clear();
             Status = PlayerStatus.Stop;
             position = 0;
@@ -81,10 +81,10 @@ namespace DJDesk.AudioProvider
             }
         }
 
-        // The first BPM of a track is its original; a later one plays it at bpm / orginBPM of its speed.
+        // The first BPM of a track is its original; a later one plays it at bpm / originBPM of its speed.
         public virtual void SetBPM(float bpm)
         {
-            orginBPM = orginBPM ?? bpm;
+            originBPM = originBPM ?? bpm;
             this.bpm = bpm;
         }
 
@@ -94,7 +94,7 @@ namespace DJDesk.AudioProvider
 
         public TimeSpan GetCurrentPosition() => TimeSpan.FromSeconds(position / (reader?.WaveFormat.SampleRate ?? 1));
 
-        public TimeSpan GetSoundTrackDurition() => reader?.TotalTime ?? TimeSpan.Zero;
+        public TimeSpan GetSoundTrackDuration() => reader?.TotalTime ?? TimeSpan.Zero;
 
         public string GetSoundTrackName() => reader == null ? null : Path.GetFileNameWithoutExtension(reader.FileName);
 
@@ -129,7 +129,7 @@ namespace DJDesk.AudioProvider
                 var format = reader.WaveFormat;
                 var channels = format.Channels;
                 // Track frames for each mix frame.
-                var step = (double)format.SampleRate / WaveFormat.SampleRate * (bpm > 0 ? bpm / orginBPM.Value : 1);
+                var step = (double)format.SampleRate / WaveFormat.SampleRate * (bpm > 0 ? bpm / originBPM.Value : 1);
                 var first = (long)position;
                 var needed = ((int)(position - first + step * count / 2) + 2) * channels;
                 if (source.Length < needed)

@@ -144,7 +144,7 @@ namespace DJDesk.AudioProvider
                 base.JumpTo(value);
             }
         }
-        public TimeSpan TotalTime => GetSoundTrackDurition();
+        public TimeSpan TotalTime => GetSoundTrackDuration();
         public string SoundTrackName => GetSoundTrackName();
 
         public float[] FloatDatas {
@@ -159,7 +159,7 @@ namespace DJDesk.AudioProvider
         /// <summary>
         /// Reports 0 when no original BPM is set.
         /// </summary>
-        public float OrginBPM => orginBPM ?? 0;
+        public float OriginBPM => originBPM ?? 0;
         public Dictionary<int, TimeSpan> CueStore => cueStore;
 
         public event Action<PlayerStatus> OnStatusChanged;
